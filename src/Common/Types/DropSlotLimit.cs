@@ -1,0 +1,7 @@
+namespace Obravel.Probability.Common.Types
+{
+    public class DropSlotLimit
+    {
+        public int? Limit { get; set; }
+    }
+}
