@@ -14,20 +14,19 @@ namespace Obravel.Probability.CAL.Example
             return new KeyValuePair<BaseItemIdLevel, double>(new BaseItemIdLevel { BaseItemId = baseItemId, Value = value }, weight);
         }
 
+        private static SlotArea Slot(int count, int? limit, params KeyValuePair<BaseItemIdLevel, double>[] items)
+        {
+            return new SlotArea { Count = count, DropSlotLimit = new DropSlotLimit { Limit = limit }, ProbabilityItems = items.ToList() };
+        }
+
         public static void Main()
         {
             // Box 1: 3 units of sword (100) or potions (101, 2 units a pick), 2 units limited to a
             // pool of 1 pick of sword or gem (102), and box 2, which opens into gem or potions.
             var table = new Dictionary<int, List<SlotArea>>
             {
-                { 1, new List<SlotArea>
-                    {
-                        new SlotArea { Count = 3, ProbabilityItems = new List<KeyValuePair<BaseItemIdLevel, double>> { Item(100, "1", 1), Item(101, "2", 3) } },
-                        new SlotArea { Count = 2, DropSlotLimit = new DropSlotLimit { Limit = 1 }, ProbabilityItems = new List<KeyValuePair<BaseItemIdLevel, double>> { Item(100, "1", 1), Item(102, "1", 1) } },
-                        new SlotArea { Count = 1, ProbabilityItems = new List<KeyValuePair<BaseItemIdLevel, double>> { Item(2, "1", 1) } }
-                    }
-                },
-                { 2, new List<SlotArea> { new SlotArea { Count = 1, ProbabilityItems = new List<KeyValuePair<BaseItemIdLevel, double>> { Item(102, "1", 1), Item(101, "2", 1) } } } }
+                { 1, new List<SlotArea> { Slot(3, null, Item(100, "1", 1), Item(101, "2", 3)), Slot(2, 1, Item(100, "1", 1), Item(102, "1", 1)), Slot(1, null, Item(2, "1", 1)) } },
+                { 2, new List<SlotArea> { Slot(1, null, Item(102, "1", 1), Item(101, "2", 1)) } }
             };
 
             int count;
