@@ -135,14 +135,14 @@ namespace Obravel.Probability.CAL.Services
             // Roulette walk. Example: weights 2, 3, 5 and Choice 4.2: 4.2 > 2, then 2.2 ≤ 3, so
             // the second item.
             double Choice = RandomRange(0, sum);
-            foreach (var key in keyValuePairs)
+            foreach (var keyValuePair in keyValuePairs)
             {
-                if (Choice <= key.Value)
+                if (Choice <= keyValuePair.Value)
                 {
-                    return key.Key;
+                    return keyValuePair.Key;
                 }
 
-                Choice -= key.Value;
+                Choice -= keyValuePair.Value;
             }
 
             // Reached when rounding leaves Choice just above the running total.
@@ -157,14 +157,14 @@ namespace Obravel.Probability.CAL.Services
             }
 
             double Choice = RandomRange(0, sum);
-            foreach (var key in keyValuePairs)
+            foreach (var keyValuePair in keyValuePairs)
             {
-                if (Choice <= key.Value)
+                if (Choice <= keyValuePair.Value)
                 {
-                    return key;
+                    return keyValuePair;
                 }
 
-                Choice -= key.Value;
+                Choice -= keyValuePair.Value;
             }
 
             return keyValuePairs[keyValuePairs.Count - 1];
